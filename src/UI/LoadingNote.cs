@@ -1,0 +1,28 @@
+using UnityEngine;
+using Dordevel;
+
+namespace UI {
+	[RequireComponent(typeof(LocalizeText))]
+	public class LoadingNote : MonoBehaviour {
+		[SerializeField] private int notesCount = 15;
+
+		private void RefreshText() {
+			LocalizeText local = GetComponent<LocalizeText>();
+			if (local == null) {
+				return;
+			}
+
+			// Random.Range with ints excludes the upper bound. With 15 notes the IDs run from
+			// loading_note_0 to loading_note_14.
+			local.ID = "loading_note_" + Random.Range(0, notesCount);
+		}
+
+
+		private void OnEnable() {
+			RefreshText();
+		}
+		private void Awake() {
+			RefreshText();
+		}
+	}
+}
