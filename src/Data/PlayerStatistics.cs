@@ -40,6 +40,7 @@ namespace Data
         public void Init()
         {
             if (initialized) return;
+            initialized = true;
             var paramValueKeys = SavePrefs.Get("PlayerStatistics_keys", new int[0]);
             var paramValueValues = SavePrefs.Get("PlayerStatistics_values", new int[0]);
             // These are parallel arrays, and the loops stop at the shorter one, so extra entries

@@ -52,15 +52,15 @@ namespace UI.Screens
 		{
 			if (title)
 			{
-				// The key is built from the enum member name, so Score.Rank gives "reward_Rank".
+				// The key is built from the enum member name, so Score.Experience gives "reward_Experience".
 				title.ID = $"reward_{score}";
 			}
 
-			// Only Rank switches the reward panel. Other scores leave whichever panel was active
-			// before.
+			// Only Experience (a rank-up) switches to the rank panel with the new rank. Other scores
+			// leave whichever panel was active before.
 			switch (score)
 			{
-				case Data.Users.Score.Rank:
+				case Data.Users.Score.Experience:
 					if (rank)
 					{
 						rank.text = user.Rank.ToString();
