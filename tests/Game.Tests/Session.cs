@@ -13,9 +13,24 @@ namespace Game.Tests
 	/// </summary>
 	public static class Session
 	{
-		public static string Start(params string[] actions)
+		private static string dir;
+
+		public static string Start(params string[] actions) => Start(false, actions);
+
+		/// <summary>
+		/// With sameFolder, the previous run ends as the program's does (preferences saved) and the
+		/// game starts again in its data folder.
+		/// </summary>
+		public static string Start(bool sameFolder, params string[] actions)
 		{
-			string dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			if (sameFolder && dir != null)
+			{
+				PlayerPrefs.Save();
+			}
+			else
+			{
+				dir = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
+			}
 			Environment.SetEnvironmentVariable("GAME_DATA_DIR", dir);
 			Engine.Reset();
 			var output = new StringWriter();
