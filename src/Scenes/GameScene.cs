@@ -208,6 +208,7 @@ namespace Scenes
 			grid.constraintCount = 3;
 			SkinButton button = Add<SkinButton>("Skin", grid.transform);
 			button.Set("view", Add<RawImage>("Preview", button.transform)).Set("infoText", Label("Condition", button.transform));
+			button.GetComponent<Toggle>().group = grid.gameObject.AddComponent<ToggleGroup>();
 			Transform places = Make("SkinPlaces", root).transform;
 			SkinPlace place = Add<SkinPlace>("SkinPlace", places);
 			place.Set("view", Add<UnitView>("View", place.transform)).Set("size", new Vector2(2, 2));
@@ -237,9 +238,9 @@ namespace Scenes
 			options.Set("colorEnabled", new Color(0.3f, 0.8f, 0.3f)).Set("colorDisabled", new Color(0.5f, 0.5f, 0.5f));
 			Button("Language", root, options.SwitchLanguage);
 			Button("Intro", root, options.ShowIntro);
-			Button consent = Button("Consent", root, null);
+			Button consent = Button("Consent", root);
 			consent.onClick.AddListener(consent.gameObject.AddComponent<ConsentButton>().ShowConsentDialog);
-			Button example = Button("Example", root, null);
+			Button example = Button("Example", root);
 			example.onClick.AddListener(example.gameObject.AddComponent<Example>().ToggleLanguage);
 			Button("Close", root, options.OnBackPressed);
 		}

@@ -92,7 +92,17 @@ namespace UI {
 			}
 		}
 
-		private void OnZoneIteration(float progress) {
+		protected override void OnDestroy() {
+			base.OnDestroy();
+			// The local user and the statistics outlive the scene, so a restarted HUD leaves no
+			// listeners on them.
+			localUser?.OnSkinOwned.RemoveListener(OnLocalPlayerSkinOwned);
+			if (PlayerStatistics.IsInstanced) {
+				PlayerStatistics.Instance.OnChanged.RemoveListener(OnStatisticChange);
+			}
+		}
+
+				private void OnZoneIteration(float progress) {
 			ScreenController.Show<ZonePopup>();
 		}
 	}

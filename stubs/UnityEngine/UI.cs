@@ -49,13 +49,25 @@ namespace UnityEngine.UI
 	public class Toggle : Selectable
 	{
 		bool on;
+		public ToggleGroup group;
 		public UnityEvent<bool> onValueChanged = new UnityEvent<bool>();
 		public bool isOn
 		{
 			get => on;
-			set { if (on != value) { on = value; onValueChanged.Invoke(value); } }
+			set
+			{
+				if (on == value) return;
+				on = value;
+				// Turning one toggle of a group on turns the others off.
+				if (value && group)
+					foreach (var other in group.transform.GetComponentsInChildren<Toggle>(true))
+						if (other != this && other.group == group) other.isOn = false;
+				onValueChanged.Invoke(value);
+			}
 		}
 	}
+
+	public class ToggleGroup : UIBehaviour { }
 
 	public class Slider : Selectable
 	{
