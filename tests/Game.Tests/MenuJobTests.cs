@@ -139,11 +139,11 @@ namespace Game.Tests
 		[Fact]
 		public void RankExperienceProgressAndTopScoreAreShownWithFullAtTheTopRank()
 		{
-			Assert.Contains(Lines("Rank: 1", "Experience: 0/50", "RankProgress: 0/50", "TopScore: 0"), Launch("screen"));
+			Assert.Contains(Lines("Rank: 1", "Experience: 0/30", "RankProgress: 0/30", "TopScore: 0"), Launch("screen"));
 			PlayerStatistics.Instance.Log(PlayerStatistics.ParamType.ScoreMax, 42);
 			Assert.Contains("TopScore: 42", Session.Play("wait 1.1", "screen"));
 			Users.Instance.Local[Users.Score.Experience] = 70;
-			Assert.Contains(Lines("Rank: 2", "Experience: 20/100", "RankProgress: 20/100", "TopScore: 42"), Relaunch("screen"));
+			Assert.Contains(Lines("Rank: 2", "Experience: 40/120", "RankProgress: 40/120", "TopScore: 42"), Relaunch("screen"));
 			Users.Instance.Local[Users.Score.Experience] = 500;
 			Assert.Contains(Lines("Rank: 5", "Experience: FULL", "RankProgress: 1/1"), Relaunch("screen"));
 		}
