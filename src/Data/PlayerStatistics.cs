@@ -131,7 +131,7 @@ namespace Data
         /// <summary>
         /// Each call pushes the save 1 s later, so a burst of changes is written once.
         /// </summary>
-        private void SaveDelayed() => saveTime = Time.timeSinceLevelLoad + 1;
+        private void SaveDelayed() => saveTime = Time.time + 1;
 
         private void Save()
         {
@@ -174,7 +174,7 @@ namespace Data
         private void Update()
         {
             // A negative saveTime means no save is pending.
-            if (0 < saveTime && saveTime < Time.timeSinceLevelLoad)
+            if (0 < saveTime && saveTime < Time.time)
             {
                 Save();
                 saveTime = -1;

@@ -435,7 +435,12 @@ namespace Gameplay
 				// A null crowd is ranked last.
 				return crowds.Count - 1;
 			}
-			int index = crowds.BinarySearch(crowd, RatingComparer);
+			// Its own place first: crowds of the same size tie in a search.
+			int index = crowds.IndexOf(crowd);
+			if (index < 0)
+			{
+				index = crowds.BinarySearch(crowd, RatingComparer);
+			}
 			if (index >= 0)
 			{
 				return index;

@@ -1,12 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using System.Threading.Tasks;
 using Data;
 using Gameplay;
 using Gameplay.Units;
@@ -63,38 +59,20 @@ namespace Game.Tests
 		[Fact]
 		public void AdPricesAreDownloadedThroughTheProxyCachedAndGivenToTheInterstitialThatLoads()
 		{
-			var server = new TcpListener(IPAddress.Loopback, 0);
-			server.Start();
-			string request = null;
-			Task served = Task.Run(() =>
+			using (var proxy = new PriceProxy("INTERSTITIAL_AD_UNIT_ID|AdMob|1.5;REWARDED_AD_UNIT_ID|Unity|0.7"))
 			{
-				using TcpClient client = server.AcceptTcpClient();
-				NetworkStream stream = client.GetStream();
-				var head = new StringBuilder();
-				while (!head.ToString().EndsWith("\r\n\r\n")) head.Append((char)stream.ReadByte());
-				request = head.ToString();
-				string body = "INTERSTITIAL_AD_UNIT_ID|AdMob|1.5;REWARDED_AD_UNIT_ID|Unity|0.7";
-				byte[] reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}");
-				stream.Write(reply, 0, reply.Length);
-			});
-			With("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port, () =>
-			{
-				try
-				{
-					Session.Start();
-					Assert.True(served.Wait(10000), "no request reached the proxy");
-					Assert.StartsWith("GET http://db.placements.example/api/getPlacementsPrice/com.dordevel.crowdbattle/google_play HTTP", request);
-					// The download completes on the frame after the reply comes back, in real time.
-					MopubReceiver receiver = UnityEngine.Object.FindObjectOfType<MopubReceiver>();
-					for (int i = 0; i < 500 && receiver.Prices.Length == 0; i++, Thread.Sleep(10)) Session.Play("wait 0.02");
-					Assert.Contains("OnInterstitialLoaded: INTERSTITIAL_AD_UNIT_ID|AdMob", Session.Play("consent yes", "wait 1"));
-					Assert.Equal(1.5f, receiver.InterstitialPrice);
-				}
-				finally { server.Stop(); }
-				// The server can't be reached now: the prices kept from the last download hold.
-				Relaunch();
-				Assert.Equal(1.5f, UnityEngine.Object.FindObjectOfType<MopubReceiver>().InterstitialPrice);
-			});
+				Session.Start();
+				Assert.True(proxy.Served.Wait(10000), "no request reached the proxy");
+				Assert.StartsWith("GET http://db.placements.example/api/getPlacementsPrice/com.dordevel.crowdbattle/google_play HTTP", proxy.Request);
+				// The download completes on the frame after the reply comes back, in real time.
+				MopubReceiver receiver = UnityEngine.Object.FindObjectOfType<MopubReceiver>();
+				for (int i = 0; i < 500 && receiver.Prices.Length == 0; i++, Thread.Sleep(10)) Session.Play("wait 0.02");
+				Assert.Contains("OnInterstitialLoaded: INTERSTITIAL_AD_UNIT_ID|AdMob", Session.Play("consent yes", "wait 1"));
+				Assert.Equal(1.5f, receiver.InterstitialPrice);
+			}
+			// The server can't be reached now: the prices kept from the last download hold.
+			Relaunch();
+			Assert.Equal(1.5f, UnityEngine.Object.FindObjectOfType<MopubReceiver>().InterstitialPrice);
 		}
 
 		[Theory]

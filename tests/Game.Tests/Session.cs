@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -52,6 +57,49 @@ namespace Game.Tests
 				Engine.Frame();
 			}
 			return output.ToString();
+		}
+	}
+
+	/// <summary>
+	/// The ad price server as the game reaches it: an HTTP proxy on this machine, set in http_proxy
+	/// while it lives. It answers every request with the price text, a late one of an earlier run
+	/// included, and keeps the first.
+	/// </summary>
+	public sealed class PriceProxy : IDisposable
+	{
+		private readonly TcpListener server = new TcpListener(IPAddress.Loopback, 0);
+		private readonly string proxy = Environment.GetEnvironmentVariable("http_proxy");
+		public readonly ManualResetEventSlim Served = new ManualResetEventSlim();
+		public string Request { get; private set; }
+
+		public PriceProxy(string body)
+		{
+			server.Start();
+			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
+			Task.Run(() =>
+			{
+				try
+				{
+					for (; ; )
+					{
+						using TcpClient client = server.AcceptTcpClient();
+						NetworkStream stream = client.GetStream();
+						var head = new StringBuilder();
+						while (!head.ToString().EndsWith("\r\n\r\n")) head.Append((char)stream.ReadByte());
+						Request ??= head.ToString();
+						byte[] reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}");
+						stream.Write(reply, 0, reply.Length);
+						Served.Set();
+					}
+				}
+				catch (Exception) { }
+			});
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("http_proxy", proxy);
+			server.Stop();
 		}
 	}
 }
