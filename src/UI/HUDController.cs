@@ -102,7 +102,7 @@ namespace UI {
 			}
 		}
 
-				private void OnZoneIteration(float progress) {
+		private void OnZoneIteration(float progress) {
 			ScreenController.Show<ZonePopup>();
 		}
 	}
