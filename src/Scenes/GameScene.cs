@@ -12,6 +12,7 @@ using UI;
 using UI.Gameplay;
 using UI.Screens;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 using static Scenes.SceneBuilder;
 
@@ -143,10 +144,19 @@ namespace Scenes
 			return unit.GetComponent<Unit>();
 		}
 
+		/// <summary>
+		/// A prefab of the HUD: laid out by a RectTransform.
+		/// </summary>
+		private static GameObject UiPrefab(string name)
+		{
+			GameObject prefab = Engine.NewPrefab(name);
+			prefab.AddComponent<RectTransform>();
+			return prefab;
+		}
+
 		private static InputDirectionProvider TouchPadPrefab()
 		{
-			GameObject provider = Engine.NewPrefab("TouchPadProvider");
-			provider.AddComponent<RectTransform>();
+			GameObject provider = UiPrefab("TouchPadProvider");
 			InputProviderUI input = provider.AddComponent<InputProviderUI>();
 			Add<InputUITouchPad>("TouchPad", provider.transform).Set("inputProvider", input);
 			return input;
@@ -228,10 +238,11 @@ namespace Scenes
 		private static void BuildOptions(OptionsPopup options)
 		{
 			Transform root = options.transform;
-			foreach (string setting in new[] { "sound", "music", "vibration" })
+			var switches = new (string, UnityAction)[] { ("sound", options.SwitchSound), ("music", options.SwitchMusic), ("vibration", options.SwitchVibration) };
+			foreach ((string setting, UnityAction onClick) in switches)
 			{
 				string name = LocalizeText.FirstLetterToUpper(setting);
-				Button button = Button(name, root, setting == "sound" ? options.SwitchSound : setting == "music" ? (UnityEngine.Events.UnityAction)options.SwitchMusic : options.SwitchVibration);
+				Button button = Button(name, root, onClick);
 				options.Set(setting + "Label", Label(name + "Label", button.transform))
 					.Set(setting + "Graphic", button.gameObject.AddComponent<Image>());
 			}
@@ -288,15 +299,12 @@ namespace Scenes
 
 		private static HUDMarks BuildMarks(Transform root)
 		{
-			GameObject direction = Engine.NewPrefab("DirectionMark");
-			direction.AddComponent<RectTransform>();
+			GameObject direction = UiPrefab("DirectionMark");
 			direction.AddComponent<PlayerDirectionMark>().Set("graphic", direction.AddComponent<Image>());
-			GameObject outOfView = Engine.NewPrefab("PlayerMark");
-			outOfView.AddComponent<RectTransform>();
+			GameObject outOfView = UiPrefab("PlayerMark");
 			Image arrow = outOfView.AddComponent<Image>();
 			outOfView.AddComponent<PlayerOutOfViewMark>().Set("graphic", arrow).Set("canvasRenderer", arrow.GetComponent<CanvasRenderer>());
-			GameObject bonus = Engine.NewPrefab("BonusMark");
-			bonus.AddComponent<RectTransform>();
+			GameObject bonus = UiPrefab("BonusMark");
 			Image bonusArrow = Add<Image>("Arrow", bonus.transform);
 			bonus.AddComponent<BonusOutOfViewMark>()
 				.Set("rotateTransform", bonusArrow.GetComponent<RectTransform>())

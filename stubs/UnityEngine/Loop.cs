@@ -273,7 +273,7 @@ namespace UnityEngine
 			if (e == null) return null;
 			if (!b.m_GameObject.activeInHierarchy)
 			{
-				Console.Error.WriteLine("Coroutine couldn't be m_Started because the game object '" + b.name + "' is inactive!");
+				Console.Error.WriteLine("Coroutine couldn't be started because the game object '" + b.name + "' is inactive!");
 				return null;
 			}
 			var c = new Coroutine { e = e, owner = b };

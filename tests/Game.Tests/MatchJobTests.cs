@@ -19,7 +19,7 @@ namespace Game.Tests
 		/// First launch, consent given, the intro gone: on the main menu.
 		/// </summary>
 		private static string Menu(params string[] actions) =>
-			Session.Start(new[] { "consent yes", "wait 1", "tap Next", "wait 3", "tap Next" }.Concat(actions).ToArray());
+			Session.Launch(new[] { "tap Next", "wait 3", "tap Next" }.Concat(actions).ToArray());
 
 		private static CrowdController.Crowd Local => CrowdController.Instance.LocalPlayerCrowd;
 

@@ -21,11 +21,6 @@ namespace Game.Tests
 		private static readonly string[] Match = { "tap Start", "drag TouchPad 0 300", "wait 20" };
 
 		/// <summary>
-		/// First launch, consent given, on the main menu (with the intro over it).
-		/// </summary>
-		private static string Launch(params string[] actions) => Session.Start(new[] { "consent yes", "wait 1" }.Concat(actions).ToArray());
-
-		/// <summary>
 		/// The next launch in the same data folder; the consent answer is kept.
 		/// </summary>
 		private static string Relaunch(params string[] actions) => Session.Start(true, new[] { "wait 1" }.Concat(actions).ToArray());
@@ -43,10 +38,10 @@ namespace Game.Tests
 		[Fact]
 		public void ConsentButtonIsShownToEuUsersOnlyAsksAgainAndKeepsTheAnswer()
 		{
-			Assert.DoesNotContain("[Consent]", Launch("tap Options", "screen"));
+			Assert.DoesNotContain("[Consent]", Session.Launch("tap Options", "screen"));
 			With("EU_USER", "1", () =>
 			{
-				Assert.Contains("[Consent]", Launch("tap Options", "screen"));
+				Assert.Contains("[Consent]", Session.Launch("tap Options", "screen"));
 				string asked = Session.Play("tap Consent", "consent no");
 				Assert.Contains("Consent dialog: https://docs.google.com/document/d/POLICY_DOCUMENT_ID_1/edit", asked);
 				Assert.Contains("On policy close: False", asked);
@@ -93,7 +88,7 @@ namespace Game.Tests
 		[Fact]
 		public void LanguageSwitchCyclesTheLanguagesExampleTogglesAndLabelsFollowAcrossRuns()
 		{
-			Launch("tap Options");
+			Session.Launch("tap Options");
 			string russian = Session.Play("tap Language", "screen");
 			Assert.Contains("SoundLabel: Звук вкл", russian);
 			Assert.Contains("SlideText: Оставайтесь внутри зоны", russian);
@@ -108,7 +103,7 @@ namespace Game.Tests
 		public void NicknameIsShownEditedKeptAndABlankOneFallsBackToAGeneratedName()
 		{
 			const string generated = @"NicknameText: Player#[0-9A-F]{4}\r?\n";
-			Assert.Matches(generated, Launch("screen"));
+			Assert.Matches(generated, Session.Launch("screen"));
 			Assert.Contains("NicknameText: Alice", Session.Play("type Nickname Alice", "screen"));
 			Assert.Contains("NicknameText: Alice", Relaunch("screen"));
 			Assert.Matches(generated, Session.Play("type Nickname", "screen"));
@@ -117,7 +112,7 @@ namespace Game.Tests
 		[Fact]
 		public void RankExperienceProgressAndTopScoreAreShownWithFullAtTheTopRank()
 		{
-			Assert.Contains(Lines("Rank: 1", "Experience: 0/30", "RankProgress: 0/30", "TopScore: 0"), Launch("screen"));
+			Assert.Contains(Lines("Rank: 1", "Experience: 0/30", "RankProgress: 0/30", "TopScore: 0"), Session.Launch("screen"));
 			PlayerStatistics.Instance.Log(PlayerStatistics.ParamType.ScoreMax, 42);
 			Assert.Contains("TopScore: 42", Session.Play("wait 1.1", "screen"));
 			Users.Instance.Local[Users.Score.Experience] = 70;
@@ -130,7 +125,7 @@ namespace Game.Tests
 		public void SkinsGridShowsLockedConditionsPreviewsOnTheCrowdAndConfirmsAnOwnedSkin()
 		{
 			const string toggle = @"^Skin(\(Clone\))?: ";
-			string grid = Launch("tap Skins", "screen");
+			string grid = Session.Launch("tap Skins", "screen");
 			Assert.Equal(6, Regex.Matches(grid, toggle, RegexOptions.Multiline).Count);
 			Assert.Contains("Condition: Reach rank 2", grid);
 
@@ -154,7 +149,7 @@ namespace Game.Tests
 		[Fact]
 		public void OptionsSwitchSoundMusicAndVibrationWithLabelsAndColoursKeptAcrossRuns()
 		{
-			Assert.Contains(Lines("[Sound]", "SoundLabel: Sound on", "[Music]", "MusicLabel: Music on", "[Vibration]", "VibrationLabel: Vibration on"), Launch("tap Options", "screen"));
+			Assert.Contains(Lines("[Sound]", "SoundLabel: Sound on", "[Music]", "MusicLabel: Music on", "[Vibration]", "VibrationLabel: Vibration on"), Session.Launch("tap Options", "screen"));
 			Assert.All(OptionColours(), c => Assert.Equal(On, c));
 			string offLabels = Lines("[Sound]", "SoundLabel: Sound off", "[Music]", "MusicLabel: Music off", "[Vibration]", "VibrationLabel: Vibration off");
 			Assert.Contains(offLabels, Session.Play("tap Sound", "tap Music", "tap Vibration", "screen"));
@@ -175,7 +170,7 @@ namespace Game.Tests
 		[Fact]
 		public void IntroShowsItselfUntilCompletedAdvancesSlideBySlideAndOpensFromOptions()
 		{
-			string first = Launch();
+			string first = Session.Launch();
 			Assert.Contains("logEvent tutor_show {show_count: 0, forced: False}", first);
 			Assert.Contains("tutor_show_slide {slide: 1}", first);
 			Assert.DoesNotContain("{slide: 2}", first);
@@ -199,7 +194,7 @@ namespace Game.Tests
 		[Fact]
 		public void StatisticsCountSessionsKeepTheFirstLaunchDayAndCountersAcrossRuns()
 		{
-			string first = Launch(Match);
+			string first = Session.Launch(Match);
 			Assert.Contains("logEvent Start Session custom {session: 1}", first);
 			Assert.Contains("setUserProperty inst_day = " + DateTime.UtcNow.ToString("yyyyMMdd"), first);
 			Assert.Contains("setUserProperties {GameStart: 1, GameOver: 1, ", first);
@@ -216,7 +211,7 @@ namespace Game.Tests
 		[Fact]
 		public void RestartShowsTheLoadingOverlayWithProgressAndANoteThenHidesIt()
 		{
-			Assert.DoesNotContain("LoadingProgress", Launch("tap Start", "screen"));
+			Assert.DoesNotContain("LoadingProgress", Session.Launch("tap Start", "screen"));
 			string loading = Session.Play("tap Restart", "screen", "screen", "screen");
 			Assert.Contains("LoadingProgress: 0.3/1", loading);
 			Assert.Contains("LoadingProgress: 0.9/1", loading);

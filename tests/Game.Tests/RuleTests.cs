@@ -20,8 +20,6 @@ namespace Game.Tests
 	/// </summary>
 	public class RuleTests
 	{
-		private static string Menu(params string[] actions) => Session.Start(new[] { "consent yes", "wait 1" }.Concat(actions).ToArray());
-
 		private static Unit[] Free() => UnitsController.Instance.Units.Where(u => u.Crowd == null).ToArray();
 
 		/// <summary>
@@ -117,7 +115,7 @@ namespace Game.Tests
 		[Fact]
 		public void StatisticsKeepTheTopScoreAccumulateTheRestCaptureChangesAndAreKeptAcrossRuns()
 		{
-			Menu();
+			Session.Launch();
 			PlayerStatistics stat = PlayerStatistics.Instance;
 			int session = stat.Get(Stat.Session);
 			Assert.Equal(0, stat.CaptureChange(Stat.Kill));
@@ -140,7 +138,7 @@ namespace Game.Tests
 		[Fact]
 		public void AMatchsStatisticsAreSavedASecondAfterItEndsThoughTheSceneRestartsAtOnce()
 		{
-			Menu("tap Start", "wait 2");
+			Session.Launch("tap Start", "wait 2");
 			Kill(CrowdController.Instance.LocalPlayerCrowd);
 			Session.Play("wait 0.1");
 			// What the finish screen does once no popup is left.
@@ -153,7 +151,7 @@ namespace Game.Tests
 		[Fact]
 		public void ContentDeliversTheFirstSatisfiedBundleOnEachCheck()
 		{
-			Menu();
+			Session.Launch();
 			ContentController content = ContentController.Instance;
 			Users.User local = Users.Instance.Local;
 			Skin S(string name) => Skins.Instance[name];
@@ -180,7 +178,7 @@ namespace Game.Tests
 		[Fact]
 		public void AFullCrowdTakesNoUnitUnlessToldToIgnoreItsCapAndRecruitsAgainWhenThereIsRoom()
 		{
-			Menu("tap Start");
+			Session.Launch("tap Start");
 			CrowdController.Crowd local = CrowdController.Instance.LocalPlayerCrowd;
 			Unit[] free = Free();
 			var crowd = new CrowdController.Crowd(local.Player, false, 2) { Master = free[0] };
@@ -217,7 +215,7 @@ namespace Game.Tests
 		[InlineData("fought over a second ago", "LoseWithZone", "The zone got you", 40)]
 		public void TheMatchEndsWithTheOutcomeOfHowTheLocalCrowdEndedAndRewardsItsPlace(string how, string outcome, string title, int experience)
 		{
-			Menu("tap Start");
+			Session.Launch("tap Start");
 			CrowdController.Crowd local = CrowdController.Instance.LocalPlayerCrowd;
 			CrowdController.Crowd[] bots = CrowdController.Instance.Crowds.Where(c => c != local).ToArray();
 			if (how == "no zone") Object.Destroy(Zone.Instance.gameObject);
@@ -242,7 +240,7 @@ namespace Game.Tests
 		[Fact]
 		public void TheZoneKillsACrowdOutsideItAUnitAtATimeAndItsLeaderLast()
 		{
-			Menu("tap Start");
+			Session.Launch("tap Start");
 			CrowdController.Crowd local = CrowdController.Instance.LocalPlayerCrowd;
 			foreach (Unit unit in Free().Take(4)) local.Add(unit);
 			Vector2 outside = (Vector2)Zone.Instance.transform.position + new Vector2(Zone.Instance.Radius + 5, 0);
@@ -260,7 +258,7 @@ namespace Game.Tests
 		[Fact]
 		public void OnlyALeaderTakesABonusAndOnlyWhileItIsShown()
 		{
-			Menu("tap Start");
+			Session.Launch("tap Start");
 			CrowdController.Crowd local = CrowdController.Instance.LocalPlayerCrowd, bot = CrowdController.Instance.Crowds.First(c => c != local);
 			Vector2 bonus = GameObject.Find("Bonus_Rage").transform.position;
 			Unit follower = Free()[0];
@@ -280,7 +278,7 @@ namespace Game.Tests
 		public void LeavingTheSkinsWithoutConfirmingShowsTheSavedSkinOnTheCrowdAgain()
 		{
 			string[] Previews() => CrowdController.Instance.LocalPlayerCrowd.Units.Select(u => u.GetComponentInChildren<UnitView>().Skin.name).Distinct().ToArray();
-			Menu("tap Skins", "tap Skin 3");
+			Session.Launch("tap Skins", "tap Skin 3");
 			Assert.Equal(new[] { "NinjaBlack" }, Previews());
 			Session.Play("tap Back");
 			Assert.Equal(new[] { "SoldierRed" }, Previews());
@@ -293,7 +291,7 @@ namespace Game.Tests
 		[InlineData(0, 1, "PathPoint_2_3")]
 		public void APathPointLeadsToTheLinkMostAheadOrARandomOneOrNone(float x, float y, string next)
 		{
-			Menu();
+			Session.Launch();
 			var point = GameObject.Find("PathPoint_2_2").GetComponent<PathPoint>();
 			Assert.Equal(next, point.GetNext(new Vector3(x, y), false).name);
 			Assert.Contains(point.GetNext(Vector3.zero, true).name, new[] { "PathPoint_1_2", "PathPoint_3_2", "PathPoint_2_1", "PathPoint_2_3" });

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -43,6 +44,11 @@ namespace Game.Tests
 			Program.Start();
 			return output + Play(actions);
 		}
+
+		/// <summary>
+		/// A first launch with consent given, on the main menu (with the intro over it).
+		/// </summary>
+		public static string Launch(params string[] actions) => Start(new[] { "consent yes", "wait 1" }.Concat(actions).ToArray());
 
 		/// <summary>
 		/// Goes on in the same run.
