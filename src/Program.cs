@@ -9,6 +9,8 @@ public static class Program
 {
 	public static void Main()
 	{
+		// As Unity does, each launch plays differently.
+		UnityEngine.Random.InitState((int)DateTime.Now.Ticks);
 		Start();
 		ConsoleDevice.Run(Console.In);
 	}

@@ -52,7 +52,7 @@ namespace Scenes
 			GameObject world = Root("World");
 			Transform root = world.transform;
 
-			GameObject gameplay = Make("Gameplay", root, typeof(GameplayController), typeof(GameModeController), typeof(PlayersController), typeof(CrowdController));
+			GameObject gameplay = Make("Gameplay", root, typeof(GameModeController), typeof(GameplayController), typeof(PlayersController), typeof(CrowdController));
 			gameplay.AddComponent<UnitsController>().Set("unitPrefab", UnitPrefab());
 			gameplay.AddComponent<InputController>().Set("directionProviders", new InputDirectionProvider[] { TouchPadPrefab() });
 

@@ -1,4 +1,4 @@
-// Stand-in for the maker's SDK: the ad and analytics bridge (interstitials through the MoPub stand-in, the game's analytics).
+// Stand-in for the maker's SDK: the ad and analytics bridge (interstitials through the MoPub stand-in, the game's analytics, which get the ad events).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,6 +28,7 @@ namespace Dordevel {
 		public void ShowInterstitial() {
 			if (adUnitId == null) return;
 			MoPubAndroid.ShowInterstitialAd(adUnitId, CanShowPersonalizedAds);
+			foreach (AbstractAnalytics service in analytics) service.SendEvent("interstitial_shown", adUnitId);
 			MoPubAndroid.RequestInterstitialAd(adUnitId);
 		}
 

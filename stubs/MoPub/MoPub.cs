@@ -1,4 +1,4 @@
-// Stand-in for the MoPub ad SDK: prints what it is asked, raises its events on a later frame, interstitials load at once.
+// Stand-in for the MoPub ad SDK: prints what it is asked, raises its events on a later frame, interstitials load at once, filled by the networks in turn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -28,20 +28,21 @@ public class MoPubBase {
 }
 
 public class MoPubAndroid : MoPubBase {
-	private static string network;
+	private static string[] networks = new string[0];
+	private static int loads;
 	private static MoPubRunner runner;
 	private static readonly Queue<Action> later = new Queue<Action>();
 
 	static MoPubAndroid() {
-		Engine.OnReset += () => { network = null; later.Clear(); };
+		Engine.OnReset += () => { networks = new string[0]; loads = 0; later.Clear(); };
 	}
 
 	public static bool ShouldShowConsentDialog => Environment.GetEnvironmentVariable("MOPUB_CONSENT") == "1";
 
 	public static void InitializeSdk(SdkConfiguration config) {
 		Dordevel.DordevelLocator.getPlugin();
-		network = config.MediatedNetworks.FirstOrDefault()?.Name ?? "";
-		Engine.Out.WriteLine("MoPub: InitializeSdk " + config.AdUnitId + " networks: " + string.Join(", ", config.MediatedNetworks.Select(n => n.Name)));
+		networks = config.MediatedNetworks.Select(n => n.Name).ToArray();
+		Engine.Out.WriteLine("MoPub: InitializeSdk " + config.AdUnitId + " networks: " + string.Join(", ", networks));
 		Later(() => MoPubManager.OnSdkInitializedEvent?.Invoke(config.AdUnitId));
 	}
 
@@ -57,6 +58,7 @@ public class MoPubAndroid : MoPubBase {
 
 	// Used by the SDK bridge: the ad loads at once and is reported to "MopubReceiver" as the native plugin does.
 	public static void RequestInterstitialAd(string adUnitId) {
+		string network = networks.Length > 0 ? networks[loads++ % networks.Length] : "";
 		Engine.Out.WriteLine("MoPub: interstitial loaded " + adUnitId);
 		GameObject.Find("MopubReceiver")?.SendMessage("OnInterstitialLoaded", adUnitId + "|" + network);
 	}

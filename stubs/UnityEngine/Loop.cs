@@ -197,6 +197,8 @@ namespace UnityEngine
 		internal static void Deactivate(Component c)
 		{
 			foreach (var t in timers) if (ReferenceEquals(t.owner, c) && (t.method != null || t.act != null)) t.dead = true;
+			// As Unity's default, an animator forgets its parameters when switched off.
+			if (c is Animator a) a.values.Clear();
 			if (!(c is MonoBehaviour b)) return;
 			if (b.m_Sent)
 			{

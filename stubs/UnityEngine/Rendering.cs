@@ -139,7 +139,7 @@ namespace UnityEngine
 	{
 		[Serializable] class Clip { public int hash; public float time; public string method; }
 		List<Clip> clips = new List<Clip>();
-		readonly Dictionary<int, float> values = new Dictionary<int, float>();
+		internal readonly Dictionary<int, float> values = new Dictionary<int, float>();
 
 		public static int StringToHash(string name)
 		{

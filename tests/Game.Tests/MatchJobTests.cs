@@ -153,11 +153,17 @@ namespace Game.Tests
 				UnitsController.Instance.Kill(unit);
 			}
 			bot.Master.Position = Local.Master.Position + new Vector2(2, 0);
-			string s = Session.Play("wait 0.6", "screen");
+			// It recruits a unit while the shot flies; the unit dies with it.
+			Session.Play("wait 0.1");
+			bot.Add(UnitsController.Instance.Get(true));
+			string s = Session.Play("wait 0.5", "screen");
+			Assert.Equal(0, bot.Count);
 			string color = ColorUtility.ToHtmlStringRGB(bot.Player.User.Skin.Color);
 			Assert.Contains($"KillMessage: You killed <color=#{color}>{bot.Player.User.Name}</color>", s);
 			Assert.Contains("Kills: 1", s);
 			Assert.DoesNotContain("KillMessage", Session.Play("wait 2", "screen"));
+			// The next match counts its own kills.
+			Assert.Contains("Kills: 0", Session.Play("tap Restart", "wait 1", "tap Start", "screen"));
 		}
 
 		[Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -19,6 +18,10 @@ namespace Game.Tests
 	{
 		private static readonly Color On = new Color(0.3f, 0.8f, 0.3f), Off = new Color(0.5f, 0.5f, 0.5f);
 		private static readonly string[] Match = { "tap Start", "drag TouchPad 0 300", "wait 20" };
+		/// <summary>
+		/// A first match, through its three reward popups, to the restart and its interstitial.
+		/// </summary>
+		private static readonly string[] Finish = Match.Concat(new[] { "tap Continue", "tap OK", "tap OK", "tap OK" }).ToArray();
 
 		/// <summary>
 		/// The next launch in the same data folder; the consent answer is kept.
@@ -54,7 +57,7 @@ namespace Game.Tests
 		[Fact]
 		public void AdPricesAreDownloadedThroughTheProxyCachedAndGivenToTheInterstitialThatLoads()
 		{
-			using (var proxy = new PriceProxy("INTERSTITIAL_AD_UNIT_ID|AdMob|1.5;REWARDED_AD_UNIT_ID|Unity|0.7"))
+			using (var proxy = new PriceProxy("INTERSTITIAL_AD_UNIT_ID|AdMob|1.5;INTERSTITIAL_AD_UNIT_ID|Unity|0.7"))
 			{
 				Session.Start();
 				Assert.True(proxy.Served.Wait(10000), "no request reached the proxy");
@@ -64,6 +67,9 @@ namespace Game.Tests
 				for (int i = 0; i < 500 && receiver.Prices.Length == 0; i++, Thread.Sleep(10)) Session.Play("wait 0.02");
 				Assert.Contains("OnInterstitialLoaded: INTERSTITIAL_AD_UNIT_ID|AdMob", Session.Play("consent yes", "wait 1"));
 				Assert.Equal(1.5f, receiver.InterstitialPrice);
+				// The next interstitial is filled by the next network.
+				Assert.Contains("OnInterstitialLoaded: INTERSTITIAL_AD_UNIT_ID|Unity", Session.Play(Finish));
+				Assert.Equal(0.7f, receiver.InterstitialPrice);
 			}
 			// The server can't be reached now: the prices kept from the last download hold.
 			Relaunch();
@@ -77,12 +83,7 @@ namespace Game.Tests
 		{
 			Assert.DoesNotContain("Tenjin", Session.Start());
 			Assert.Contains(Lines($"Tenjin[TENJIN_API_KEY]: {opt}", "Tenjin[TENJIN_API_KEY]: Connect"), Session.Play("consent " + answer, "wait 1"));
-			var output = new StringWriter();
-			Engine.Out = output;
-			var tenjin = new TenjinAnalytics();
-			tenjin.SendEvent("match_start");
-			tenjin.SendEvent("skin", "Soldier", "SoldierRed");
-			Assert.Equal(Lines("Tenjin[TENJIN_API_KEY]: SendEvent match_start", "Tenjin[TENJIN_API_KEY]: SendEvent skin : Soldier : SoldierRed", ""), output.ToString());
+			Assert.Contains("Tenjin[TENJIN_API_KEY]: SendEvent interstitial_shown = INTERSTITIAL_AD_UNIT_ID", Session.Play(Finish));
 		}
 
 		[Fact]
@@ -132,6 +133,7 @@ namespace Game.Tests
 			string locked = Session.Play("tap Skin 3", "screen");
 			Assert.Contains(Lines("SkinCondition: Reach rank 2", "SkinProgress: 1/2", "SkinCount: 1/2", "[Confirm] (disabled)"), locked);
 			Assert.Equal(new[] { "NinjaBlack" }, PreviewedSkins());
+			Assert.Contains(Lines("SkinCondition: Play 1 matches as robot", "SkinProgress: 0/1"), Session.Play("tap Skin 6", "screen"));
 
 			string owned = Session.Play("tap Skin 1", "screen");
 			Assert.Single(Regex.Matches(owned, toggle + "on", RegexOptions.Multiline));
@@ -182,13 +184,13 @@ namespace Game.Tests
 			Assert.Contains("addUserProperty tutor_show_count + 1", closed);
 			Assert.DoesNotContain("[Next]", closed);
 
-			string next = Relaunch("wait 2", "screen");
-			Assert.DoesNotContain("tutor_show", next);
-			Assert.DoesNotContain("[Next]", next);
 			string forced = Session.Play("tap Options", "tap Intro", "wait 1", "screen");
 			Assert.Contains("logEvent tutor_show {show_count: 1, forced: True}", forced);
 			Assert.Contains("tutor_show_slide {slide: 1}", forced);
 			Assert.Contains("[Next]", forced);
+			string next = Relaunch("wait 2", "screen");
+			Assert.DoesNotContain("tutor_show", next);
+			Assert.DoesNotContain("[Next]", next);
 		}
 
 		[Fact]

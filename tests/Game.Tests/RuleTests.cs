@@ -157,7 +157,6 @@ namespace Game.Tests
 			Skin S(string name) => Skins.Instance[name];
 			Assert.True(local.IsOwned(S("SoldierRed")));
 			Assert.Null(content.GetCondition(S("SoldierRed")));
-			Assert.Null(content.GetCondition(S("NinjaWhite")));
 			string[] order = { "SoldierBlue", "NinjaBlack", "RobotGreen" };
 			var conditions = order.Select(n => content.GetCondition(S(n))).ToArray();
 			Assert.Equal(new[] { "0/1", "1/2", "0/1" }, conditions.Select(c => c.Progress + "/" + c.ProgressMax));

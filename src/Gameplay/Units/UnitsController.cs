@@ -111,9 +111,18 @@ namespace Gameplay.Units
 			{
 				PlayerStatistics.Instance.Log(PlayerStatistics.ParamType.Death);
 			}
-			unit.Crowd?.Remove(unit);
+			CrowdController.Crowd crowd = unit.Crowd;
+			crowd?.Remove(unit);
 			units.Remove(unit);
 			Destroy(unit.gameObject);
+			// A crowd ends with its leader.
+			if (crowd != null && crowd.Master == unit)
+			{
+				foreach (Unit follower in crowd.Units.ToArray())
+				{
+					Kill(follower);
+				}
+			}
 		}
 
 		//--------------------------------------------------------------------
