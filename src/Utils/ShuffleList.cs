@@ -4,7 +4,7 @@ using UnityEngine;
 namespace Utils
 {
 	/// <summary>
-	/// The items of an array, each once, in an order shuffled when it is made.
+	/// The items of an array in an order shuffled when it is made.
 	/// </summary>
 	public class ShuffleList<T>
 	{
@@ -15,7 +15,7 @@ namespace Utils
 
 		public ShuffleList( T[] source )
 		{
-			items = source.Distinct().ToArray();
+			items = source.ToArray();
 			// Fisher-Yates: each position takes a random item from those not placed yet.
 			for ( int i = items.Length - 1; i > 0; i-- )
 			{

@@ -1,5 +1,4 @@
-// Stand-in for the Amplitude analytics SDK: each call printed, user properties kept.
-using System;
+// Stand-in for the Amplitude analytics SDK: each call printed.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -7,8 +6,6 @@ using UnityEngine;
 public class Amplitude {
 	private static Amplitude instance;
 	public static Amplitude Instance => instance ??= new Amplitude();
-
-	public readonly Dictionary<string, object> UserProperties = new Dictionary<string, object>();
 
 	static Amplitude() {
 		Engine.OnReset += () => instance = null;
@@ -19,20 +16,11 @@ public class Amplitude {
 	public void logEvent(string eventName, IDictionary<string, object> properties) =>
 		Print("logEvent " + eventName + " " + Format(properties));
 
-	public void setUserProperty(string property, object value) {
-		UserProperties[property] = value;
-		Print("setUserProperty " + property + " = " + value);
-	}
+	public void setUserProperty(string property, object value) => Print("setUserProperty " + property + " = " + value);
 
-	public void setUserProperties(IDictionary<string, object> properties) {
-		foreach (var pair in properties) UserProperties[pair.Key] = pair.Value;
-		Print("setUserProperties " + Format(properties));
-	}
+	public void setUserProperties(IDictionary<string, object> properties) => Print("setUserProperties " + Format(properties));
 
-	public void addUserProperty(string property, int value) {
-		UserProperties[property] = (UserProperties.TryGetValue(property, out object kept) ? Convert.ToInt32(kept) : 0) + value;
-		Print("addUserProperty " + property + " + " + value);
-	}
+	public void addUserProperty(string property, int value) => Print("addUserProperty " + property + " + " + value);
 
 	private static string Format(IDictionary<string, object> properties) =>
 		"{" + string.Join(", ", properties.Select(p => p.Key + ": " + p.Value)) + "}";

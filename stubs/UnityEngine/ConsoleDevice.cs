@@ -132,10 +132,9 @@ namespace UnityEngine
 			if (!pressed.TryGetValue(t, out var d))
 			{
 				var centre = new Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
-				pressed[t] = d = new PointerEventData { position = centre, pressPosition = centre };
+				pressed[t] = d = new PointerEventData { position = centre };
 				t.OnPointerDown(d);
 			}
-			d.delta = delta;
 			d.position += delta;
 			t.OnDrag(d);
 		}
@@ -146,7 +145,6 @@ namespace UnityEngine
 			if (t == null) { NotFound(name); return; }
 			var d = pressed[t];
 			pressed.Remove(t);
-			d.delta = Vector2.zero;
 			t.OnPointerUp(d);
 		}
 	}

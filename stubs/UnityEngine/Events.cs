@@ -17,12 +17,6 @@ namespace UnityEngine.Events
 		internal void Add(Delegate call) => calls.Add(call);
 		internal void Remove(Delegate call) => calls.RemoveAll(c => c.Equals(call));
 		internal Delegate[] Calls => calls.ToArray();
-		// Listeners of a prefab's event, rebound to the copy when they target an object of the copied hierarchy.
-		internal void CopyFrom(UnityEventBase e, Dictionary<Object, Object> map)
-		{
-			foreach (var d in e.calls)
-				calls.Add(d.Target is Object t && map.TryGetValue(t, out var n) ? Delegate.CreateDelegate(d.GetType(), n, d.Method) : d);
-		}
 	}
 
 	[Serializable]

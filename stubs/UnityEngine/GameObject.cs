@@ -12,7 +12,6 @@ namespace UnityEngine
 		internal bool self = true, live, prefab, kept;
 		public int layer;
 
-		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components) : this(typeof(Transform), name)
 		{
 			live = true;
@@ -111,7 +110,6 @@ namespace UnityEngine
 		public Transform transform => m_GameObject.tf;
 		public override string name { get => m_GameObject.name; set => m_GameObject.name = value; }
 		public T GetComponent<T>() => m_GameObject.GetComponent<T>();
-		public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
 		public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
 		public T GetComponentInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentInChildren<T>(includeInactive);
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_GameObject.GetComponentsInChildren<T>(includeInactive);

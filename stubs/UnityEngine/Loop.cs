@@ -196,7 +196,7 @@ namespace UnityEngine
 
 		internal static void Deactivate(Component c)
 		{
-			foreach (var t in timers) if (ReferenceEquals(t.owner, c) && (t.method != null || t.act != null)) t.dead = true;
+			foreach (var t in timers) if (ReferenceEquals(t.owner, c)) t.dead = true;
 			// As Unity's default, an animator forgets its parameters when switched off.
 			if (c is Animator a) a.values.Clear();
 			if (!(c is MonoBehaviour b)) return;
@@ -306,7 +306,6 @@ namespace UnityEngine
 			if (w is WaitForFixedUpdate) { c.kind = 1; c.stamp = fixedPhase; }
 			else if (w is WaitForSeconds s) { c.kind = 2; c.due = Now + s.seconds; }
 			else if (w is AsyncOperation) c.kind = 3;
-			else if (w is IEnumerator e) w = Start(c.owner, e);
 			if (w is Coroutine n && !n.done) { c.kind = 4; n.waiter = c; }
 		}
 
@@ -329,7 +328,6 @@ namespace UnityEngine
 				if (t.dead) continue;
 				t.dead = true;
 				if (t.act != null) t.act();
-				else if (t.method == null) Object.Destroy(t.owner);
 				else if (t.owner) Send(t.owner, t.method);
 			}
 			timers.RemoveAll(t => t.dead);

@@ -40,8 +40,7 @@ namespace UnityEngine.Networking
 
 		async Task Fetch()
 		{
-			bool https = url.StartsWith("https:", StringComparison.OrdinalIgnoreCase);
-			var proxy = Environment.GetEnvironmentVariable(https ? "https_proxy" : "http_proxy") ?? Environment.GetEnvironmentVariable(https ? "HTTPS_PROXY" : "HTTP_PROXY");
+			var proxy = Environment.GetEnvironmentVariable("http_proxy");
 			try
 			{
 				using var handler = new HttpClientHandler();

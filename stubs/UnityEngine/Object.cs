@@ -19,7 +19,6 @@ namespace UnityEngine
 		public override int GetHashCode() => m_InstanceID;
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 
-		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, default, default);
 		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, default, default);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
 
@@ -77,11 +76,6 @@ namespace UnityEngine
 		}
 
 		public static void Destroy(Object obj) { if (obj) Engine.destroyQueue.Add(obj); }
-		public static void Destroy(Object obj, float t)
-		{
-			if (t <= 0) Destroy(obj);
-			else Engine.timers.Add(new Engine.Timer { owner = obj, due = Engine.Now + t });
-		}
 		public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
 		public static void DontDestroyOnLoad(Object target)
 		{
@@ -89,6 +83,5 @@ namespace UnityEngine
 			if (g) g.tf.root.m_GameObject.kept = true;
 		}
 		public static T FindObjectOfType<T>() where T : Object { foreach (var c in Engine.All<T>()) return c; return null; }
-		public static T[] FindObjectsOfType<T>() where T : Object => new List<T>(Engine.All<T>()).ToArray();
 	}
 }

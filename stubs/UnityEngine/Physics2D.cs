@@ -48,10 +48,10 @@ namespace UnityEngine
 		static Dictionary<long, (Collider2D, Collider2D)> prev = new Dictionary<long, (Collider2D, Collider2D)>(), cur = new Dictionary<long, (Collider2D, Collider2D)>();
 		static readonly List<Shape> shapes = new List<Shape>();
 
-		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		public static void IgnoreLayerCollision(int layer1, int layer2)
 		{
-			if (ignore) { ignored[layer1] |= 1 << layer2; ignored[layer2] |= 1 << layer1; }
-			else { ignored[layer1] &= ~(1 << layer2); ignored[layer2] &= ~(1 << layer1); }
+			ignored[layer1] |= 1 << layer2;
+			ignored[layer2] |= 1 << layer1;
 		}
 
 		public static int OverlapCircleNonAlloc(Vector2 point, float radius, Collider2D[] results, int layerMask = -1)

@@ -151,8 +151,6 @@ namespace UnityEngine
 			}
 		}
 		public bool GetBool(int id) => values.TryGetValue(id, out var v) && v != 0;
-		public bool GetBool(string name) => GetBool(StringToHash(name));
-		public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 		public void SetBool(int id, bool value)
 		{
 			bool was = GetBool(id);

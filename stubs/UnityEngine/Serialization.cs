@@ -83,12 +83,7 @@ namespace UnityEngine
 			foreach (var f in Fields(s.GetType()))
 			{
 				var v = f.GetValue(s);
-				if (v is UnityEventBase e)
-				{
-					var de = (UnityEventBase)(f.GetValue(d) ?? Create(e.GetType()));
-					if (prefab) de.CopyFrom(e, map);
-					f.SetValue(d, de);
-				}
+				if (v is UnityEventBase e) f.SetValue(d, f.GetValue(d) ?? Create(e.GetType()));
 				else f.SetValue(d, Copy(v, map, prefab, depth));
 			}
 		}

@@ -62,10 +62,7 @@ namespace UnityEngine
 
 	public enum SystemLanguage
 	{
-		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish,
-		French, German, Greek, Hebrew, Hungarian, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian,
-		Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian,
-		Vietnamese, ChineseSimplified, ChineseTraditional, Unknown
+		English, Russian
 	}
 
 	public enum KeyCode { None = 0, Escape = 27 }
@@ -89,7 +86,7 @@ namespace UnityEngine
 		public readonly string header;
 		public HeaderAttribute(string header) => this.header = header;
 	}
-	public sealed class SpaceAttribute : PropertyAttribute { public SpaceAttribute(float height = 8) { } }
+	public sealed class SpaceAttribute : PropertyAttribute { }
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
@@ -103,6 +100,5 @@ namespace UnityEngine
 	{
 		public string fileName { get; set; }
 		public string menuName { get; set; }
-		public int order { get; set; }
 	}
 }

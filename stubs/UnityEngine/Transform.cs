@@ -47,8 +47,6 @@ namespace UnityEngine
 			get => parentT == null ? lr : parentT.rotation * lr;
 			set => lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value;
 		}
-		public Quaternion localRotation { get => lr; set => lr = value; }
-		public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
 		public Vector3 localEulerAngles { get => lr.eulerAngles; set => lr = Quaternion.Euler(value); }
 		public Vector3 localScale { get => ls; set => ls = value; }
 		public Vector3 lossyScale => parentT == null ? ls : Vector3.Scale(parentT.lossyScale, ls);

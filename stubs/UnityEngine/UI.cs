@@ -10,8 +10,6 @@ namespace UnityEngine.EventSystems
 	public class PointerEventData
 	{
 		public Vector2 position { get; set; }
-		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 	}
 
 	public class EventTrigger : MonoBehaviour

@@ -55,13 +55,12 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void AdPricesAreDownloadedThroughTheProxyCachedAndGivenToTheInterstitialThatLoads()
+		public void AdPricesAreDownloadedFromTheServerCachedAndGivenToTheInterstitialThatLoads()
 		{
-			using (var proxy = new PriceProxy("INTERSTITIAL_AD_UNIT_ID|AdMob|1.5;INTERSTITIAL_AD_UNIT_ID|Unity|0.7"))
+			using (var server = new PriceServer("INTERSTITIAL_AD_UNIT_ID|AdMob|1.5;INTERSTITIAL_AD_UNIT_ID|Unity|0.7"))
 			{
 				Session.Start();
-				Assert.True(proxy.Served.Wait(10000), "no request reached the proxy");
-				Assert.StartsWith("GET http://db.placements.example/api/getPlacementsPrice/com.dordevel.crowdbattle/google_play HTTP", proxy.Request);
+				Assert.Equal("GET http://db.placements.example/api/getPlacementsPrice/com.dordevel.crowdbattle/google_play -> 200 OK", server.NextLine());
 				// The download completes on the frame after the reply comes back, in real time.
 				MopubReceiver receiver = UnityEngine.Object.FindObjectOfType<MopubReceiver>();
 				for (int i = 0; i < 500 && receiver.Prices.Length == 0; i++, Thread.Sleep(10)) Session.Play("wait 0.02");

@@ -1,10 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
@@ -20,6 +20,10 @@ namespace Game.Tests
 	public static class Session
 	{
 		private static string dir;
+
+		// Only a test's own price server is reached.
+		[ModuleInitializer]
+		internal static void ClearProxy() => Environment.SetEnvironmentVariable("http_proxy", null);
 
 		public static string Start(params string[] actions) => Start(false, actions);
 
@@ -67,45 +71,42 @@ namespace Game.Tests
 	}
 
 	/// <summary>
-	/// The ad price server as the game reaches it: an HTTP proxy on this machine, set in http_proxy
-	/// while it lives. It answers every request with the price text, a late one of an earlier run
-	/// included, and keeps the first.
+	/// The ad price server's stand-in, started as the README says with a file of the prices, and
+	/// http_proxy pointed at it while it lives.
 	/// </summary>
-	public sealed class PriceProxy : IDisposable
+	public sealed class PriceServer : IDisposable
 	{
-		private readonly TcpListener server = new TcpListener(IPAddress.Loopback, 0);
-		private readonly string proxy = Environment.GetEnvironmentVariable("http_proxy");
-		public readonly ManualResetEventSlim Served = new ManualResetEventSlim();
-		public string Request { get; private set; }
+		private readonly Process process;
 
-		public PriceProxy(string body)
+		public PriceServer(string prices)
 		{
-			server.Start();
-			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)server.LocalEndpoint).Port);
-			Task.Run(() =>
-			{
-				try
-				{
-					for (; ; )
-					{
-						using TcpClient client = server.AcceptTcpClient();
-						NetworkStream stream = client.GetStream();
-						var head = new StringBuilder();
-						while (!head.ToString().EndsWith("\r\n\r\n")) head.Append((char)stream.ReadByte());
-						Request ??= head.ToString();
-						byte[] reply = Encoding.ASCII.GetBytes($"HTTP/1.1 200 OK\r\nContent-Length: {body.Length}\r\nConnection: close\r\n\r\n{body}");
-						stream.Write(reply, 0, reply.Length);
-						Served.Set();
-					}
-				}
-				catch (Exception) { }
-			});
+			string file = Path.GetTempFileName();
+			File.WriteAllText(file, prices);
+			var free = new TcpListener(IPAddress.Loopback, 0);
+			free.Start();
+			int port = ((IPEndPoint)free.LocalEndpoint).Port;
+			free.Stop();
+			string server = Path.Combine(AppContext.BaseDirectory, "PriceServer.dll");
+			process = Process.Start(new ProcessStartInfo("dotnet", $"\"{server}\" \"{file}\" {port}") { RedirectStandardOutput = true });
+			// It is listening once it says so.
+			NextLine();
+			Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+		}
+
+		/// <summary>
+		/// The server's next line, such as the request that it served; null after 10 s.
+		/// </summary>
+		public string NextLine()
+		{
+			Task<string> line = process.StandardOutput.ReadLineAsync();
+			return line.Wait(10000) ? line.Result : null;
 		}
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("http_proxy", proxy);
-			server.Stop();
+			Environment.SetEnvironmentVariable("http_proxy", null);
+			process.Kill();
+			process.WaitForExit();
 		}
 	}
 }
