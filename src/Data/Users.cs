@@ -130,11 +130,20 @@ namespace Data
 			private const string KeyLocalName = "Users_Local_Name";
 			public override string Name
 			{
-				get { return SavePrefs.Get( KeyLocalName, GeneratedNickname ); }
+				get
+				{
+					// With no stored name a generated nickname is stored, so every later read keeps it.
+					if ( !SavePrefs.HasKey( KeyLocalName ) )
+					{
+						SavePrefs.Set( KeyLocalName, GeneratedNickname );
+						SavePrefs.Save();
+					}
+					return SavePrefs.Get( KeyLocalName, string.Empty );
+				}
 				set
 				{
 					// A blank name deletes the key so the getter falls back to a freshly generated
-					// nickname, different on every read.
+					// nickname, which it then keeps.
 					if ( string.IsNullOrWhiteSpace( value ) )
 						SavePrefs.DeleteKey( KeyLocalName );
 					else

@@ -100,13 +100,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void NicknameIsShownEditedKeptAndABlankOneFallsBackToAGeneratedName()
+		public void NicknameIsShownEditedKeptAndABlankOneFallsBackToAGeneratedNameThatIsKept()
 		{
-			const string generated = @"NicknameText: Player#[0-9A-F]{4}\r?\n";
-			Assert.Matches(generated, Session.Launch("screen"));
+			string generated = GeneratedName(Session.Launch("screen"));
+			Assert.Contains("Nickname: " + generated, Session.Play(Match.Append("screen").ToArray()));
+			Assert.Contains("NicknameText: " + generated, Relaunch("screen"));
 			Assert.Contains("NicknameText: Alice", Session.Play("type Nickname Alice", "screen"));
 			Assert.Contains("NicknameText: Alice", Relaunch("screen"));
-			Assert.Matches(generated, Session.Play("type Nickname", "screen"));
+			string blank = GeneratedName(Session.Play("type Nickname", "screen"));
+			Assert.Contains("NicknameText: " + blank, Session.Play("screen"));
+			Assert.Contains("NicknameText: " + blank, Relaunch("screen"));
+		}
+
+		private static string GeneratedName(string screen)
+		{
+			var name = Regex.Match(screen, @"NicknameText: (Player#[0-9A-F]{4})\r?\n");
+			Assert.True(name.Success, screen);
+			return name.Groups[1].Value;
 		}
 
 		[Fact]
@@ -183,9 +193,9 @@ namespace Game.Tests
 			Assert.Contains("addUserProperty tutor_show_count + 1", closed);
 			Assert.DoesNotContain("[Next]", closed);
 
-			string forced = Session.Play("tap Options", "tap Intro", "wait 1", "screen");
+			string forced = Session.Play("tap Options", "tap Intro", "wait 6", "screen");
 			Assert.Contains("logEvent tutor_show {show_count: 1, forced: True}", forced);
-			Assert.Contains("tutor_show_slide {slide: 1}", forced);
+			Assert.All(new[] { 1, 2, 3 }, n => Assert.Single(Regex.Matches(forced, Regex.Escape($"tutor_show_slide {{slide: {n}}}"))));
 			Assert.Contains("[Next]", forced);
 			string next = Relaunch("wait 2", "screen");
 			Assert.DoesNotContain("tutor_show", next);

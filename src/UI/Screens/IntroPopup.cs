@@ -32,7 +32,9 @@ namespace UI.Screens {
 			slideIndex = 0;
 			shownSlides.Clear();
 
+			// Each slide keeps one listener, however often the intro is shown.
 			foreach (IntroSlide slide in slides) {
+				slide.OnShown.RemoveListener(OnShown);
 				slide.OnShown.AddListener(OnShown);
 			}
 
