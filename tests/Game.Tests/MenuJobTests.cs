@@ -154,7 +154,7 @@ namespace Game.Tests
 		/// <summary>
 		/// The skins that the local crowd's units show, each once.
 		/// </summary>
-		private static string[] PreviewedSkins() =>
+		internal static string[] PreviewedSkins() =>
 			CrowdController.Instance.LocalPlayerCrowd.Units.Select(u => u.GetComponentInChildren<UnitView>().Skin.name).Distinct().ToArray();
 
 		[Fact]

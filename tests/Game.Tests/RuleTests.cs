@@ -268,11 +268,10 @@ namespace Game.Tests
 		[Fact]
 		public void LeavingTheSkinsWithoutConfirmingShowsTheSavedSkinOnTheCrowdAgain()
 		{
-			string[] Previews() => CrowdController.Instance.LocalPlayerCrowd.Units.Select(u => u.GetComponentInChildren<UnitView>().Skin.name).Distinct().ToArray();
 			Session.Launch("tap Skins", "tap Skin 3");
-			Assert.Equal(new[] { "NinjaBlack" }, Previews());
+			Assert.Equal(new[] { "NinjaBlack" }, MenuJobTests.PreviewedSkins());
 			Session.Play("tap Back");
-			Assert.Equal(new[] { "SoldierRed" }, Previews());
+			Assert.Equal(new[] { "SoldierRed" }, MenuJobTests.PreviewedSkins());
 			Assert.Equal("SoldierRed", Users.Instance.Local.Skin.name);
 		}
 
