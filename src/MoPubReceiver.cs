@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.Networking;
 
@@ -101,7 +102,7 @@ public class MopubReceiver : MonoBehaviour
         string storeName = "google_play";
 
         string url = string.Format(@"http://db.placements.example/api/getPlacementsPrice/{0}/{1}", Application.identifier, storeName);
-        UnityWebRequest request = UnityWebRequest.Get(url);
+        using UnityWebRequest request = UnityWebRequest.Get(url);
 
         yield return request.SendWebRequest();
 
@@ -135,7 +136,7 @@ public class MopubReceiver : MonoBehaviour
             }
 
             float parsedPrice = 0;
-            if (float.TryParse(splittedValue[2], out parsedPrice))
+            if (float.TryParse(splittedValue[2], NumberStyles.Float, CultureInfo.InvariantCulture, out parsedPrice))
             {
                 string placement = splittedValue[0] + "|" + splittedValue[1];
                 bool changedValue = false;

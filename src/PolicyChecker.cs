@@ -161,7 +161,7 @@ public class PolicyChecker : MonoBehaviour
     {
         // Loads the scene after the active one in build order.
         int index = SceneManager.GetActiveScene().buildIndex;
-        if (index < SceneManager.sceneCountInBuildSettings)
+        if (index + 1 < SceneManager.sceneCountInBuildSettings)
         {
             SceneManager.LoadScene(index + 1);
         }

@@ -184,7 +184,7 @@ namespace Data
 					// IndexOf can match a substring of a longer name, so the match only counts
 					// when bounded by commas or the string ends.
 					int idIndex = ownedSkinIds.IndexOf( skin.name );
-					if ( idIndex >= 0 )
+					while ( idIndex >= 0 )
 					{
 						int separateIndex1 = idIndex - 1;
 						int separateIndex2 = idIndex + skin.name.Length;
@@ -193,6 +193,7 @@ namespace Data
 							( separateIndex2 >= ownedSkinIds.Length || ownedSkinIds[ separateIndex2 ] == ',' )
 						)
 							return;
+						idIndex = ownedSkinIds.IndexOf( skin.name, idIndex + 1 );
 					}
 					SavePrefs.Set( KeyLocalOwnedSkins, ownedSkinIds + "," + skin.name );
 				}

@@ -28,7 +28,7 @@ namespace Gameplay
 	        gameplay.OnInitialized.AddListener(OnGameplayInitialized);
 	        // Bundles with no condition are granted at init; conditional ones wait for gameplay
 	        // initialization.
-	        CheckAndDeliver(true);
+	        while (CheckAndDeliver(true)) { }
         }
 
         //--------------------------------------------------------------------

@@ -102,7 +102,7 @@ namespace Gameplay
 					AbilityChargeReserve = 0;
 					if (value)
 					{
-						if (abilityRoutine == null)
+						if (abilityRoutine == null && Ability)
 						{
 							// Started on the controller instance so the perk runs regardless of
 							// where it was triggered.

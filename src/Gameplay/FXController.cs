@@ -46,7 +46,7 @@ namespace Gameplay
 	    private int projectilesCount;
 	    private ParticleSystem.Particle[] projectileParticles = null;
 	    private readonly Dictionary<int, Transform> projectileTargets = new Dictionary<int, Transform>();
-	    private int projectileId;
+	    private int projectileId = 1;
 
 	    //====================================================================
 	    //
@@ -143,7 +143,7 @@ namespace Gameplay
 				    continue;
 			    }
 			    // Push falls off linearly, e.g. at half the radius it is half the power.
-			    float multiplier = 1 - difference.magnitude / radius;
+			    float multiplier = Mathf.Max(0, 1 - difference.magnitude / radius);
 			    body.AddForce(power * multiplier * difference / distance, ForceMode2D.Impulse);
 		    }
 	    }
@@ -207,9 +207,11 @@ namespace Gameplay
 					    // Re-aims each frame so the shot arrives as its lifetime ends, even if the
 					    // target moves.
 					    particle.velocity = (target.position - particle.position) / particle.remainingLifetime;
+					    projectileParticles[i] = particle;
 				    }
 			    }
 		    }
+		    projectiles.SetParticles(projectileParticles, projectilesCount);
 	    }
 
 	    //--------------------------------------------------------------------

@@ -15,7 +15,7 @@ namespace UnityEngine.Networking
 	{
 	}
 
-	public class UnityWebRequest
+	public class UnityWebRequest : IDisposable
 	{
 		public string url { get; set; }
 		public string error { get; private set; }
@@ -52,6 +52,9 @@ namespace UnityEngine.Networking
 			}
 			catch (Exception e) { error = e is TaskCanceledException ? "Request timeout" : e.Message; }
 		}
+
+		// The fetch holds nothing once it completes.
+		public void Dispose() { }
 
 	}
 }

@@ -79,6 +79,10 @@ namespace UnityEngine
 			parts.CopyTo(0, particles, 0, n);
 			return n;
 		}
+		public void SetParticles(Particle[] particles, int size)
+		{
+			for (int i = 0; i < size && i < parts.Count; i++) parts[i] = particles[i];
+		}
 		public int GetCustomParticleData(List<Vector4> customData, ParticleSystemCustomData streamIndex)
 		{
 			customData.Clear();

@@ -34,6 +34,19 @@ namespace Game.Tests
 			Vector2 from = leader.Position;
 			int size = Local.Count;
 			string s = Session.Play("tap Start", "drag TouchPad -300 0", "wait 1.5", "screen", "release TouchPad");
+			// A shot re-aims at its moving target, and a later shot takes no earlier one's target.
+			Transform first = new GameObject("First").transform, second = new GameObject("Second").transform;
+			first.position = leader.Position + new Vector2(5, 0);
+			second.position = leader.Position + new Vector2(0, 5);
+			FXController.Instance.Projectile(leader.Position, first);
+			Session.Play("wait 0.1");
+			FXController.Instance.Projectile(leader.Position, second);
+			first.position += new Vector3(0, 3);
+			Session.Play("wait 0.1");
+			var shots = new ParticleSystem.Particle[2];
+			GameObject.Find("Projectiles").GetComponent<ParticleSystem>().GetParticles(shots);
+			float Miss(int shot, Transform target) => ((Vector2)(shots[shot].position + shots[shot].velocity * shots[shot].remainingLifetime - target.position)).magnitude;
+			Assert.True(Miss(0, first) < 0.01f && Miss(1, second) < 0.01f, Miss(0, first) + " " + Miss(1, second));
 			Assert.Equal(5, CrowdController.Instance.Crowds.Count);
 			Assert.True(leader.Position.x < from.x - 5 && Mathf.Abs(leader.Position.y - from.y) < 0.1f, leader.Position.ToString());
 			Assert.True(Local.Count > size);
@@ -140,6 +153,13 @@ namespace Game.Tests
 				Session.Play("wait 0.02");
 			}
 			Assert.Contains(crowd.Units, u => u.Body.velocity.magnitude > 15);
+
+			// Switched on with no perk, the ability is not in use and charges again.
+			crowd.Ability = null;
+			crowd.IsAbilityInUse = true;
+			float spent = crowd.AbilityCharge;
+			Session.Play("wait 0.1");
+			Assert.True(!crowd.IsAbilityInUse && crowd.AbilityCharge > spent);
 		}
 
 		[Fact]

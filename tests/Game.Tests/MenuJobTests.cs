@@ -148,7 +148,13 @@ namespace Game.Tests
 			Assert.Single(Regex.Matches(owned, toggle + "on", RegexOptions.Multiline));
 			Assert.Matches(@"(?m)^\[Confirm\]\r?$", owned);
 			Assert.Equal(new[] { "SoldierRed" }, PreviewedSkins());
+			GridLayoutGroup buttons = GameObject.Find("SkinButtons").GetComponent<GridLayoutGroup>();
 			Assert.Contains("Amplitude: logEvent change_skin {skin: SoldierRed, skin_kind: Soldier, skin_material: SoldierRed}", Session.Play("tap Confirm"));
+
+			// Four columns leave the last row part full: every button's image stays on the atlas.
+			buttons.constraintCount = 4;
+			Session.Play("tap Skins");
+			Assert.All(buttons.GetComponentsInChildren<RawImage>(), i => Assert.True(i.uvRect.y >= 0 && i.uvRect.y + i.uvRect.height <= 1, i.name + " " + i.uvRect.y));
 		}
 
 		/// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Data;
@@ -41,11 +42,15 @@ namespace Game.Tests
 			const string key = "_lastLoadedPrices32525756rdfb33b43b", body = "A|x|3; D|w|4 ;junk";
 			Session.Start();
 			PlayerPrefs.SetString(key, " A|x|1.5;bad;B|y|oops;C|z|2|extra;");
+			// A device whose decimal separator is a comma reads the server's prices the same.
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
 			using (new PriceServer(body))
+			try
 			{
 				Session.Start(true);
 				var receiver = Object.FindObjectOfType<MopubReceiver>();
-				string Prices() => string.Join("; ", receiver.Prices.Select(p => p.Placement + " " + p.Price));
+				string Prices() => string.Join("; ", receiver.Prices.Select(p => p.Placement + " " + p.Price.ToString(culture)));
 				Assert.Equal("A|x 1.5; C|z 2", Prices());
 				for (int i = 0; i < 500 && PlayerPrefs.GetString(key) != body; i++)
 				{
@@ -59,6 +64,7 @@ namespace Game.Tests
 				receiver.OnInterstitialLoaded("d|w");
 				Assert.Equal(0f, receiver.InterstitialPrice);
 			}
+			finally { CultureInfo.CurrentCulture = culture; }
 		}
 
 		[Theory]

@@ -91,6 +91,11 @@ namespace UI.Gameplay
 			StartCoroutine(ShowWhenNotUsed());
 		}
 
+		private void OnDisable()
+		{
+			abilityButton?.onClick.RemoveListener(OnAbilityButtonClick);
+		}
+
 		private IEnumerator ShowWhenCrowdSizeRoutine()
 		{
 			while (CrowdController.Instance.LocalPlayerCrowd.Count < showWhenCrowdSize)

@@ -160,10 +160,10 @@ namespace UI.Screens
 		{
 			IReadOnlyList<Skin> allSkins = Skins.Instance.AllSkins;
 
-			// Columns come from the grid constraint or from ceil(sqrt(n)). Rows use integer
-			// division, e.g. 10 skins with 4 columns gives 2 rows.
+			// Columns come from the grid constraint or from ceil(sqrt(n)). Rows round up, e.g. 10
+			// skins with 4 columns gives 3 rows.
 			int countX = skinsGrid ? skinsGrid.constraintCount : Mathf.CeilToInt(Mathf.Sqrt(allSkins.Count));
-			Vector2Int countXY = new Vector2Int(countX, allSkins.Count / countX);
+			Vector2Int countXY = new Vector2Int(countX, Mathf.CeilToInt((float)allSkins.Count / countX));
 			skinButtonsPlace.GetChildOrClone(allSkins.Count - 1, ref skinButtons);
 			
 
