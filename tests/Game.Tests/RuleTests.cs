@@ -50,7 +50,7 @@ namespace Game.Tests
 			{
 				Session.Start(true);
 				var receiver = Object.FindObjectOfType<MopubReceiver>();
-				string Prices() => string.Join("; ", receiver.Prices.Select(p => p.Placement + " " + p.Price.ToString(culture)));
+				string Prices() => string.Join("; ", receiver.Prices.Select(p => p.Placement + " " + p.Price.ToString(CultureInfo.InvariantCulture)));
 				Assert.Equal("A|x 1.5; C|z 2", Prices());
 				for (int i = 0; i < 500 && PlayerPrefs.GetString(key) != body; i++)
 				{
