@@ -12,17 +12,17 @@ namespace UI {
 		protected override void Awake() {
 			base.Awake();
 
-			ScenesController scen = ScenesController.Instance;
+			ScenesController scenes = ScenesController.Instance;
 			// Without ScenesController nothing would ever show or hide this overlay, so it removes
 			// itself.
-			if (scen == null) {
+			if (scenes == null) {
 				Destroy(gameObject);
 				return;
 			}
 
-			scen.OnLoadingStart.AddListener(_ => gameObject.SetActive(true));
-			scen.OnLoadingFinish.AddListener(_ => gameObject.SetActive(false));
-			scen.OnLoadingProgress.AddListener(OnLoadingProgress);
+			scenes.OnLoadingStart.AddListener(_ => gameObject.SetActive(true));
+			scenes.OnLoadingFinish.AddListener(_ => gameObject.SetActive(false));
+			scenes.OnLoadingProgress.AddListener(OnLoadingProgress);
 
 			// Starts hidden. The listeners above bring it back when the first load starts.
 			gameObject.SetActive(false);

@@ -7,14 +7,14 @@ namespace UI {
 		[SerializeField] private int notesCount = 15;
 
 		private void RefreshText() {
-			LocalizeText local = GetComponent<LocalizeText>();
-			if (local == null) {
+			LocalizeText localizeText = GetComponent<LocalizeText>();
+			if (localizeText == null) {
 				return;
 			}
 
 			// Random.Range with ints excludes the upper bound. With 15 notes the IDs run from
 			// loading_note_0 to loading_note_14.
-			local.ID = "loading_note_" + Random.Range(0, notesCount);
+			localizeText.ID = "loading_note_" + Random.Range(0, notesCount);
 		}
 
 

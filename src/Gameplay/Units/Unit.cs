@@ -152,11 +152,11 @@ namespace Gameplay.Units {
 				MoveDirection = delta;
 			}
 
-			var minimalVelocity = MoveDirection * targetSpeed;
+			var targetVelocity = MoveDirection * targetSpeed;
 			// Velocity eases toward the wanted velocity at dampRatio per second; with dampRatio 10
 			// and a step of 0.02 s, a fifth of the gap closes each step. Impulses from Move are
 			// added on top once, then cleared.
-			velocity += (minimalVelocity - velocity) * Time.deltaTime * dampRatio + accumulatedVelocity;
+			velocity += (targetVelocity - velocity) * Time.deltaTime * dampRatio + accumulatedVelocity;
 			accumulatedVelocity.x = accumulatedVelocity.y = 0;
 			var angle = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg;
 			Body.velocity = velocity;
@@ -225,9 +225,9 @@ namespace Gameplay.Units {
 			var opponentMaster = other.Crowd.Master;
 			var opponentCenter = opponentMaster.Position;
 			var center = ourMaster.Position;
-			Unit cruelKiller = null;
-			Unit cruelVictim = null;
-			float cruelSquareDistance = float.MaxValue;
+			Unit closestKiller = null;
+			Unit closestVictim = null;
+			float closestSquareDistance = float.MaxValue;
 			// The killer is our follower closest to the rival master, and the victim is their
 			// follower closest to our master; masters are picked only when a crowd has no
 			// followers.
@@ -237,34 +237,34 @@ namespace Gameplay.Units {
 				}
 				var delta = unit.Position - opponentCenter;
 				var sqDistance = delta.sqrMagnitude;
-				if (sqDistance < cruelSquareDistance) {
-					cruelKiller = unit;
-					cruelSquareDistance = sqDistance;
+				if (sqDistance < closestSquareDistance) {
+					closestKiller = unit;
+					closestSquareDistance = sqDistance;
 				}
 			}
 
-			cruelSquareDistance = float.MaxValue;
+			closestSquareDistance = float.MaxValue;
 			foreach (var unit in other.Crowd.Units) {
 				if (unit == opponentMaster) {
 					continue;
 				}
 				var delta = unit.Position - center;
 				var sqDistance = delta.sqrMagnitude;
-				if (sqDistance < cruelSquareDistance) {
-					cruelVictim = unit;
-					cruelSquareDistance = sqDistance;
+				if (sqDistance < closestSquareDistance) {
+					closestVictim = unit;
+					closestSquareDistance = sqDistance;
 				}
 			}
 			
-			if (cruelKiller == null) {
-				cruelKiller = ourMaster;
+			if (closestKiller == null) {
+				closestKiller = ourMaster;
 			}
-			if (cruelVictim == null) {
-				cruelVictim = opponentMaster;
+			if (closestVictim == null) {
+				closestVictim = opponentMaster;
 			}
-			FXController.Instance.Projectile(cruelKiller.Position, cruelVictim.transform);
+			FXController.Instance.Projectile(closestKiller.Position, closestVictim.transform);
 
-			StartCoroutine(KillDelayedRoutine(cruelVictim));
+			StartCoroutine(KillDelayedRoutine(closestVictim));
 			nextHitTime = Time.fixedTime + hitPeriod;
 		}
 

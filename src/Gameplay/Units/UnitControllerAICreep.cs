@@ -53,10 +53,10 @@ namespace Gameplay.Units {
 		}
 
 		IEnumerator MoveByCircleRoutine() {
-			float startTime = Random.Range(-Mathf.PI, Mathf.PI);
+			float phase = Random.Range(-Mathf.PI, Mathf.PI);
 			while (true) {
-				float res = startTime + Time.time;
-				Unit.MoveDirection = new UnityEngine.Vector2(Mathf.Sin(res), Mathf.Cos(res));
+				float angle = phase + Time.time;
+				Unit.MoveDirection = new UnityEngine.Vector2(Mathf.Sin(angle), Mathf.Cos(angle));
 				yield return WaitFor.FixedUpdate;
 			}
 		}
