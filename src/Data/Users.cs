@@ -40,7 +40,7 @@ namespace Data
 			{
 				// Bot names look like player-generated ones with chance 0.3 + 0.6/(starts+1): 0.9
 				// on the first game, 0.5 after two starts, tending to 0.3.
-				float chance = 0.3f + 0.6f / ( SingletonBehaviour<PlayerStatistics>.Instance.Get( PlayerStatistics.ParamType.GameStart ) + 1 );
+				float chance = 0.3f + 0.6f / ( PlayerStatistics.Instance.Get( PlayerStatistics.ParamType.GameStart ) + 1 );
 				return UnityEngine.Random.value < chance ? GeneratedNickname : RandomNickname;
 			}
 		}

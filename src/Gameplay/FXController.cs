@@ -143,7 +143,7 @@ namespace Gameplay
 				    continue;
 			    }
 			    // Push falls off linearly, e.g. at half the radius it is half the power.
-			    float multiplier = Mathf.Max(0, 1 - difference.magnitude / radius);
+			    float multiplier = Mathf.Max(0, 1 - distance / radius);
 			    body.AddForce(power * multiplier * difference / distance, ForceMode2D.Impulse);
 		    }
 	    }

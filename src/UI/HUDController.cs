@@ -69,8 +69,7 @@ namespace UI {
 				rankOld = localUser.Rank;
 				return true;
 			} else {
-				if (ContentController.Instance.CheckAndDeliver())
-					return true; else return false;
+				return ContentController.Instance.CheckAndDeliver();
 			}
 		} 
 
@@ -86,8 +85,7 @@ namespace UI {
 		}
 
 		private void OnStatisticChange(PlayerStatistics.ParamType type, int value, object info) {
-			if (type == PlayerStatistics.ParamType.Kill && info is Unit) {
-				Unit deadUnit = (Unit)info;
+			if (type == PlayerStatistics.ParamType.Kill && info is Unit deadUnit) {
 				ScreenController.Show<KillPopup>(new object[] { deadUnit.Player });
 			}
 		}

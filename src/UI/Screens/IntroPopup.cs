@@ -47,8 +47,8 @@ namespace UI.Screens {
 
 			// "forced" is true when opened from options and false for the automatic first-run
 			// show.
-			if (args != null && args.Length > 0 && args[0] is bool) {
-				param.Add("forced", (bool)args[0]);
+			if (args != null && args.Length > 0 && args[0] is bool forced) {
+				param.Add("forced", forced);
 			}
 
 			Amplitude.Instance.logEvent("tutor_show", param);

@@ -13,8 +13,8 @@ namespace UI.Screens {
 			base.Show(args);
 
 			// Args must not be null. The message is set only for a single Player argument.
-			if (args.Length == 1 && args[0] is PlayersController.Player) {
-				Show((PlayersController.Player)args[0]);
+			if (args.Length == 1 && args[0] is PlayersController.Player player) {
+				Show(player);
 			}
 
 			// Closes itself after showDuration whether or not a message was set.

@@ -17,8 +17,7 @@ namespace UI.Screens {
 			base.Init();
 
 			if (nicknameField) {
-				var loc = Data.Users.Instance.Local;
-				nicknameField.text = loc.Name;
+				nicknameField.text = Data.Users.Instance.Local.Name;
 				nicknameField.onEndEdit.AddListener(OnNicknameChanged);
 			}
 

@@ -123,7 +123,7 @@ namespace UI.Screens
 			camera.targetOffsetLocal = cameraOffset;
 			// Hide multiplies by the same factor, e.g. 10 with zoom 2 becomes 5 and then 10 again.
 			// Changing cameraZoom between the two leaves the camera off.
-			camera .InitialDimension /= cameraZoom;
+			camera.InitialDimension /= cameraZoom;
 			cameraDirectionHeightOld = camera.TargetHeight;
 			camera.TargetHeight = cameraDirectionHeight;
 
