@@ -7,8 +7,7 @@ namespace Data
     public class Perk : ScriptableObject
     {
         /// <summary>
-        /// Unity serializes this as an int. The ReadOnly index arguments below (0, 3, 4, 5, 6)
-        /// match these positions, so reordering breaks both.
+        /// Unity serializes this as an int, so reordering remaps the saved perks.
         /// </summary>
         private enum Type
         {
@@ -22,12 +21,12 @@ namespace Data
         }
 
         [SerializeField] private Perk.Type type;
-        [SerializeField, ReadOnly(null, false, nameof(type), 0, true)] private float speedRatio = 1f;
+        [SerializeField, ReadOnly(null, false, nameof(type), (int) Type.SpeedChange, true)] private float speedRatio = 1f;
         public float SpeedRatio => speedRatio;
         public bool NoclipMode => type == Perk.Type.Noclip;
         public bool InvisibleMode => type == Perk.Type.Invisible;
-        [SerializeField, ReadOnly(null, false, nameof(type), 3, true)] private int crowdSizeDelta;
-        [SerializeField, ReadOnly(null, false, nameof(type), 3, true)] private float crowdSizeRatio = 1f;
+        [SerializeField, ReadOnly(null, false, nameof(type), (int) Type.CrowdSizeChange, true)] private int crowdSizeDelta;
+        [SerializeField, ReadOnly(null, false, nameof(type), (int) Type.CrowdSizeChange, true)] private float crowdSizeRatio = 1f;
 
         /// <summary>
         /// The ratio is applied before the delta: size 10, ratio 1.5, delta 2 gives 17. The result
@@ -35,13 +34,13 @@ namespace Data
         /// </summary>
         public int ChangeCrowdSize(int size) => Mathf.RoundToInt(size * crowdSizeRatio) + crowdSizeDelta;
 
-        [SerializeField, ReadOnly(null, false, nameof(type), 4, true)] private float radiusRatio = 1f;
+        [SerializeField, ReadOnly(null, false, nameof(type), (int) Type.RadiusChange, true)] private float radiusRatio = 1f;
         public float RadiusRatio => radiusRatio;
 
-        [SerializeField, ReadOnly(null, false, nameof(type), 5, true)] private GameObject objectToSpawn;
+        [SerializeField, ReadOnly(null, false, nameof(type), (int) Type.SpawnObject, true)] private GameObject objectToSpawn;
         public GameObject ObjectToSpawn => objectToSpawn;
 
-        [SerializeField, ReadOnly(null, false, nameof(type), 6, true)] private float hitRateRatio = 1f;
+        [SerializeField, ReadOnly(null, false, nameof(type), (int) Type.HitRateChanage, true)] private float hitRateRatio = 1f;
         public float HitRateRatio => hitRateRatio;
 
         [SerializeField, Range(0, 10)] private float duration = 5f;

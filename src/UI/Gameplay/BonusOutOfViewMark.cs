@@ -17,9 +17,8 @@ namespace UI.Gameplay
 		public override void Init(BonusesController.BonusBehaviour bonus)
 		{
 			// Only ability bonuses set an icon. Other bonuses keep the prefab sprite.
-			if (bonus is BonusTakeAbility)
+			if (bonus is BonusTakeAbility bonusAbility)
 			{
-				BonusTakeAbility bonusAbility = (BonusTakeAbility) bonus;
 				if (icon)
 				{
 					icon.sprite = bonusAbility.Ability.Icon;
@@ -44,7 +43,7 @@ namespace UI.Gameplay
 				// The vector runs from screen centre to the anchor, and the angle is in degrees,
 				// e.g. anchor (1, 0.5) gives 0.
 				Vector2 direction = RectTransform.anchorMin - Vector2.one * 0.5f;
-				rotateTransform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * 180 / Mathf.PI);
+				rotateTransform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 			}
 			// ClampDistance 0 gives scale 1 and 1 gives 0.75. Larger values approach 0.5.
 			float scale = (0.5f / (ClampDistance + 1)) + 0.5f;

@@ -15,9 +15,7 @@ namespace UI.Gameplay
 		{
 			unit = playerUnit;
 
-			var player = playerUnit.Player;
-
-			graphic.color = player.User.Skin.Color;
+			graphic.color = playerUnit.Player.User.Skin.Color;
 		}
 
 		protected override void LateUpdate()
@@ -30,7 +28,7 @@ namespace UI.Gameplay
 				// Moves the world direction into camera space, so the screen angle follows the
 				// view. Zero degrees points right.
 				var direction = cam.transform.InverseTransformDirection(unit.MoveDirection);
-				RectTransform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * 180 / Mathf.PI);
+				RectTransform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 			}
 		}
 	}

@@ -16,9 +16,7 @@ namespace UI.Gameplay
 
 		public override void Init(Unit playerUnit)
 		{
-			var player = playerUnit.Player;
-
-			graphic.color = player.User.Skin.Color;
+			graphic.color = playerUnit.Player.User.Skin.Color;
 		}
 
 		protected override void LateUpdate()
@@ -27,7 +25,7 @@ namespace UI.Gameplay
 			// Points from screen centre toward the anchor, e.g. anchor (0.5, 1) gives 90 degrees,
 			// pointing up.
 			Vector2 direction = RectTransform.anchorMin - new Vector2(0.5f, 0.5f);
-			RectTransform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * 180 / Mathf.PI);
+			RectTransform.rotation = Quaternion.Euler(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg);
 		}
 
 		protected override void OnInView(bool inView)
