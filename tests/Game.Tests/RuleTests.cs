@@ -17,7 +17,7 @@ using Stat = Data.PlayerStatistics.ParamType;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The rules that the jobs rest on, each through the game's own code.
+	/// The rules that the game's features rest on, each through the game's own code.
 	/// </summary>
 	public class RuleTests
 	{
@@ -275,9 +275,9 @@ namespace Game.Tests
 		public void LeavingTheSkinsWithoutConfirmingShowsTheSavedSkinOnTheCrowdAgain()
 		{
 			Session.Launch("tap Skins", "tap Skin 3");
-			Assert.Equal(new[] { "NinjaBlack" }, MenuJobTests.PreviewedSkins());
+			Assert.Equal(new[] { "NinjaBlack" }, MenuTests.PreviewedSkins());
 			Session.Play("tap Back");
-			Assert.Equal(new[] { "SoldierRed" }, MenuJobTests.PreviewedSkins());
+			Assert.Equal(new[] { "SoldierRed" }, MenuTests.PreviewedSkins());
 			Assert.Equal("SoldierRed", Users.Instance.Local.Skin.name);
 		}
 

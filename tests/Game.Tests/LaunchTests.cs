@@ -2,7 +2,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-	public class JobTests
+	public class LaunchTests
 	{
 		[Fact]
 		public void LaunchAsksConsentStartsAdsAndOpensTheGame()

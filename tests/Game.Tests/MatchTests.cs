@@ -11,9 +11,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The match's jobs (DESIGN.md 11-15), played on the console device.
+	/// A match, from the start to the rewards and the restart, played on the console device.
 	/// </summary>
-	public class MatchJobTests
+	public class MatchTests
 	{
 		/// <summary>
 		/// First launch, consent given, the intro gone: on the main menu.

@@ -12,9 +12,9 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The menu's jobs (DESIGN.md 2-10, 16, 17), played on the console device.
+	/// The menu's features and what lasts across runs, played on the console device.
 	/// </summary>
-	public class MenuJobTests
+	public class MenuTests
 	{
 		private static readonly Color On = new Color(0.3f, 0.8f, 0.3f), Off = new Color(0.5f, 0.5f, 0.5f);
 		private static readonly string[] Match = { "tap Start", "drag TouchPad 0 300", "wait 20" };
